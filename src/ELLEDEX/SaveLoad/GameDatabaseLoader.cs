@@ -1,6 +1,5 @@
 using ELLEDEX.Database;
 using ELLEDEX.SceneManagement;
-using ELLEDEX.SceneManagement.Operations;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Localization;
 using UnityEngine.SceneManagement;
 
-using LB_Utility.Singletons;
-using LB_Utility.Database;
-using LB_Utility.Unity;
+using WelroRix.Singletons;
+using WelroRix.Unity;
 using HuB.Scripts.Interfaces.Objects;
 
 namespace ELLEDEX.SaveLoad
@@ -251,6 +249,15 @@ namespace ELLEDEX.SaveLoad
 			SaveGameSettingValue(c_strLastPlayedCharacterKey, strLastPlayedCharacter);
 
 			SaveGameSettingsToStorage(_finishedCallback);
+		}
+
+		public static void SetPlayerCharacterName(int _iPlayerId, string _strCharacterName)
+		{
+			// Player ID 0 sets the progression character, and any other ID sets player two.
+			if (_iPlayerId == 0)
+				strProgressionCharacterName = _strCharacterName;
+			else
+				strPlayerTwoCharacterName = _strCharacterName;
 		}
 
 		/// <summary>

@@ -1,0 +1,9 @@
+namespace ELLEDEX.Database
+{
+    public enum ScriptableObjectDatabaseType
+    {
+        AppSettings,
+        Item,
+        PromotionItemContainers
+    }
+}

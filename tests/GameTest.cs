@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using ELLEDEX.SaveLoad;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test plays over its own save folder; the engine stand-in is reset around it.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    protected readonly string m_strSaveFolder = Directory.CreateTempSubdirectory().FullName;
+
+    protected void Boot()
+    {
+        UnityHost.Reset();
+
+        Assert.True(GameStart.bBoot(m_strSaveFolder));
+    }
+
+    protected static void RunFramesUntilDone(Action<Action> _operation)
+    {
+        bool bDone = false;
+        _operation(() => bDone = true);
+
+        Assert.True(GameStart.bRunFramesUntil(() => bDone));
+    }
+
+    public void Dispose()
+    {
+        GameProgressionLoader.OnBackToMainMenu();
+        UnityHost.Reset();
+        Directory.Delete(m_strSaveFolder, true);
+    }
+}

@@ -13,8 +13,12 @@ public abstract class GameTest : IDisposable
 {
     protected readonly string m_strSaveFolder = Directory.CreateTempSubdirectory().FullName;
 
+    /// <summary>
+    /// A new start of the game, as after the last one was quit from the main menu.
+    /// </summary>
     protected void Boot()
     {
+        GameProgressionLoader.OnBackToMainMenu();
         UnityHost.Reset();
 
         Assert.True(GameStart.bBoot(m_strSaveFolder));

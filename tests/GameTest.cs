@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using ELLEDEX.SaveLoad;
 using UnityEngine;
 using Xunit;
@@ -20,6 +21,10 @@ public abstract class GameTest : IDisposable
     {
         GameProgressionLoader.OnBackToMainMenu();
         UnityHost.Reset();
+
+        // The boot scene's loader lives as long as the game and never leaves this event; a new process
+        // would start without the last start's subscription.
+        typeof(GameDatabaseInitializer).GetField(nameof(GameDatabaseInitializer.OnDatabaseInitializerLoaded), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 
         Assert.True(GameStart.bBoot(m_strSaveFolder));
     }

@@ -42,14 +42,8 @@ namespace UnityEngine
         public static bool bRunFrame()
         {
             KeyValuePair<MonoBehaviour, IEnumerator>[] arCoroutines = s_liCoroutines.ToArray();
-            Action[] arSceneOperations = s_liSceneOperations.ToArray();
-            s_liSceneOperations.Clear();
 
-            foreach (Action sceneOperation in arSceneOperations)
-            {
-                sceneOperation();
-            }
-
+            RunSceneOperations();
             SendAwake();
 
             foreach (MonoBehaviour behaviour in arGetBehaviours())
@@ -80,16 +74,21 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Unloads every scene (OnDestroy), forgets queued work, the quit state and the ES3 cache.
+        /// Finishes the scene operations already asked for, then unloads every scene (OnDestroy) and
+        /// forgets queued work, the quit state and the ES3 cache.
         /// </summary>
         public static void Reset()
         {
+            while (s_liSceneOperations.Count > 0)
+            {
+                RunSceneOperations();
+            }
+
             foreach (Scene scene in s_liScenes.ToArray())
             {
                 UnloadScene(scene);
             }
 
-            s_liSceneOperations.Clear();
             s_liAwaitingAwake.Clear();
             s_liCoroutines.Clear();
             s_hashStarted.Clear();
@@ -160,6 +159,17 @@ namespace UnityEngine
             {
                 s_hashStarted.Remove(behaviour);
                 SendMessage(behaviour, "OnDestroy");
+            }
+        }
+
+        private static void RunSceneOperations()
+        {
+            Action[] arSceneOperations = s_liSceneOperations.ToArray();
+            s_liSceneOperations.Clear();
+
+            foreach (Action sceneOperation in arSceneOperations)
+            {
+                sceneOperation();
             }
         }
 

@@ -44,14 +44,15 @@ namespace UnityEngine
 
     public class GameObject : Object
     {
-        public string name { get; }
         public Scene scene { get; }
 
         private readonly List<MonoBehaviour> m_liComponents = new List<MonoBehaviour>();
 
+        /// <summary>
+        /// The name only tells the scene's objects apart for a reader; nothing looks it up.
+        /// </summary>
         public GameObject(string _strName)
         {
-            name = _strName;
             scene = UnityHost.sceneGetBuilding();
         }
 

@@ -51,6 +51,26 @@ public class ProgressionTests : GameTest
         Assert.Equal(_bDataKept, SaveLoadManager.bProgressionKeyExists(PlayerProgressionKeys.c_strPlayerCurrency));
         Assert.True(SaveLoadManager.bAnyProgressionKeyExists());
         Assert.Equal(3u, SaveLoadManager.Instance.LoadProgressionDataWithKey("SaveFileVersion", 0u));
+
+        // The upgraded version is on storage at once, so the next start does not wipe again.
+        RunFramesUntilDone(done => SaveLoadManager.Instance.LoadProgressionSaveDataIntoCache("Ann", done));
+        Assert.Equal(3u, SaveLoadManager.Instance.LoadProgressionDataWithKey("SaveFileVersion", 0u));
+    }
+
+    [Fact]
+    public void ProgressionLoadsOnceWhenTheItemDatabaseIsAlreadyLoaded()
+    {
+        Boot();
+        RunFramesUntilDone(done => GameDatabaseLoader.LoadDatabase(ScriptableObjectDatabaseType.Item, _ => done()));
+        int iStatTrackingCalls = 0;
+        GameProgressionLoader.StatTrackingInitializeEvent onStatTracking = () => iStatTrackingCalls++;
+        GameProgressionLoader.OnStartStatTrackingInitialization += onStatTracking;
+
+        Assert.True(GameStart.bStartProgression("Ann"));
+        Assert.False(GameStart.bRunFramesUntil(() => iStatTrackingCalls > 1));
+        GameProgressionLoader.OnStartStatTrackingInitialization -= onStatTracking;
+
+        Assert.NotNull(GameDatabaseLoader.GetLoadedDatabase(ScriptableObjectDatabaseType.AppSettings));
     }
 
     [Fact]
@@ -88,12 +108,12 @@ public class ProgressionTests : GameTest
 
         SaveLoadManager.s_bDisableAutoSave = true;
         RunFramesUntilDone(done => saveLoadManager.SaveProgressionToStorage(done));
-        Assert.False(File.Exists(strProgressionFile));
+        Assert.DoesNotContain(PlayerProgressionKeys.c_strPlayerCurrency, File.ReadAllText(strProgressionFile));
 
         RunFramesUntilDone(done => saveLoadManager.SaveProgressionToStorage(done, true));
         SaveLoadManager.s_bDisableAutoSave = false;
         SaveLoadManager.OnBeforeSaveProgressionToStorage -= onBeforeSave;
-        Assert.True(File.Exists(strProgressionFile));
+        Assert.Contains(PlayerProgressionKeys.c_strPlayerCurrency, File.ReadAllText(strProgressionFile));
         Assert.Equal(1, iBeforeSaveCalls);
         Assert.True(GameStart.bRunFramesUntil(() => bSaveFinished));
 
@@ -107,20 +127,23 @@ public class ProgressionTests : GameTest
         Boot();
         Assert.True(GameStart.bStartProgression("Ann"));
         string strProgressionFile = Path.Combine(m_strSaveFolder, "Progression", "Progression_Ann.save");
+        bool bCurrencyOnStorage() => File.ReadAllText(strProgressionFile).Contains(PlayerProgressionKeys.c_strPlayerCurrency);
 
+        SaveLoadManager.Instance.SaveProgressionData(PlayerProgressionKeys.c_strPlayerCurrency, 40);
         SaveLoadManager.Instance.EnableOnApplicationQuitAutoSave();
         SaveLoadManager.Instance.DisableOnApplicationQuitAutoSave();
         Application.Quit();
         Assert.False(UnityHost.bRunFrame());
-        Assert.False(File.Exists(strProgressionFile));
+        Assert.False(bCurrencyOnStorage());
 
         Boot();
         Assert.True(GameStart.bStartProgression("Ann"));
+        SaveLoadManager.Instance.SaveProgressionData(PlayerProgressionKeys.c_strPlayerCurrency, 40);
         SaveLoadManager.Instance.EnableOnApplicationQuitAutoSave();
         Application.Quit();
-        Assert.False(File.Exists(strProgressionFile));
+        Assert.False(bCurrencyOnStorage());
 
         Assert.True(GameStart.bRunFramesUntilQuit());
-        Assert.True(File.Exists(strProgressionFile));
+        Assert.True(bCurrencyOnStorage());
     }
 }

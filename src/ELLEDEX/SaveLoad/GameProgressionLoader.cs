@@ -39,14 +39,16 @@ namespace ELLEDEX.SaveLoad
 
         private void LoadDatabases()
         {
-            LoadDatabase(ScriptableObjectDatabaseType.Item);
-
             // The app settings database may already be kept loaded, so it is only requested and
             // counted when missing.
             if (GameDatabaseLoader.GetLoadedDatabase(ScriptableObjectDatabaseType.AppSettings) == null)
             {
                 LoadDatabase(ScriptableObjectDatabaseType.AppSettings);
             }
+
+            // Requested last: an Item database that is already loaded calls back at once, after
+            // the app settings request is counted.
+            LoadDatabase(ScriptableObjectDatabaseType.Item);
         }
 
         private void LoadDatabase(ScriptableObjectDatabaseType _eDatabaseType)

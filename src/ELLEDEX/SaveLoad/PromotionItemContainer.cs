@@ -13,10 +13,11 @@ namespace ELLEDEX.SaveLoad
         public string strContainerTitle { get { return m_strContainerTitle; } }
 
         [SerializeField]
+        [OnValueChanged(nameof(OnContainerCodeChanged))]
         private string m_strContainerCode;
         public string strContainerCode { get { return m_strContainerCode; } }
         /// <summary>
-        /// Keeps codes in upper case, so a code typed in lower case does not match in
+        /// Keeps codes in upper case when edited, so a code typed in lower case still matches in
         /// GetPromotionItemContainerWithCode.
         /// </summary>
         private void OnContainerCodeChanged()

@@ -327,10 +327,9 @@ namespace ELLEDEX.SaveLoad
 				UpgradeSaveFileVersion(ref iCurrentSaveFileVersion);
             }
 
-			// The version upgrade writes SaveFileVersion into the progression cache, but this
-			// flushes the game settings cache, so the progression file on storage keeps its old
-			// version until a later progression save.
-			SaveToStorage(s_es3GameSettings);
+			// The version upgrade writes SaveFileVersion into the progression cache, so the
+			// progression file on storage gets the upgraded version at once.
+			SaveToStorage(s_es3ProgressionSettings);
         }
 
 		private void UpgradeSaveFileVersion (ref uint r_iCurrentSaveFileVersion)

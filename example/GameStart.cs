@@ -136,7 +136,7 @@ public static class GameStart
         }
 
         SaveLoadManager saveLoadManager = SaveLoadManager.Instance;
-        Console.WriteLine($"Progression loaded: GameVersion {saveLoadManager.LoadProgressionDataWithKey("GameVersion", string.Empty)}, SaveFileVersion {saveLoadManager.LoadProgressionDataWithKey("SaveFileVersion", 0u)}");
+        Console.WriteLine($"Progression loaded: GameVersion {saveLoadManager.LoadProgressionDataWithKey(PlayerProgressionKeys.c_strGameVersion, string.Empty)}, SaveFileVersion {saveLoadManager.LoadProgressionDataWithKey(PlayerProgressionKeys.c_strSaveFileVersion, 0u)}");
 
         saveLoadManager.EnableOnApplicationQuitAutoSave();
         Application.Quit();

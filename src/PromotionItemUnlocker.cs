@@ -31,7 +31,7 @@ public class PromotionItemUnlocker
 
     public PromotionItemUnlocker()
     {
-        m_liRedeemedPromotionContainerGUIDs = WelroRix.Singletons.MonoBehaviourSingleton<SaveLoadManager>.Instance.LoadGameSettingsDataWithKey<List<string>>("UnlockedPromotionCodes", new List<string>());
+        m_liRedeemedPromotionContainerGUIDs = WelroRix.Singletons.MonoBehaviourSingleton<SaveLoadManager>.Instance.LoadGameSettingsDataWithKey<List<string>>(SaveLoadManager.c_strUnlockedPromotionContainerGUIDs, new List<string>());
         Initialize();
     }
 
@@ -135,7 +135,7 @@ public class PromotionItemUnlocker
     {
         if (_bSaveToStorage)
         {
-            SaveLoadManager.SaveGameSettingValue("UnlockedPromotionCodes", m_liRedeemedPromotionContainerGUIDs);
+            SaveLoadManager.SaveGameSettingValue(SaveLoadManager.c_strUnlockedPromotionContainerGUIDs, m_liRedeemedPromotionContainerGUIDs);
             SaveLoadManager.SaveGameSettingsToStorage();
         }
     }

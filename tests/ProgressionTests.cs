@@ -20,8 +20,8 @@ public class ProgressionTests : GameTest
         Assert.NotNull(GameDatabaseLoader.GetLoadedDatabase(ScriptableObjectDatabaseType.Item));
         Assert.NotNull(GameDatabaseLoader.GetLoadedDatabase(ScriptableObjectDatabaseType.AppSettings));
         Assert.Equal(1, iStatTrackingCalls);
-        Assert.Equal(Application.version, SaveLoadManager.Instance.LoadProgressionDataWithKey("GameVersion", string.Empty));
-        Assert.Equal(SaveLoadManager.c_iProgressionSaveFileVersion, SaveLoadManager.Instance.LoadProgressionDataWithKey("SaveFileVersion", 0u));
+        Assert.Equal(Application.version, SaveLoadManager.Instance.LoadProgressionDataWithKey(PlayerProgressionKeys.c_strGameVersion, string.Empty));
+        Assert.Equal(SaveLoadManager.c_iProgressionSaveFileVersion, SaveLoadManager.Instance.LoadProgressionDataWithKey(PlayerProgressionKeys.c_strSaveFileVersion, 0u));
 
         bool bLateListenerCalled = false;
         GameProgressionLoader.AddProgressionLoadedListener(() => bLateListenerCalled = true);
@@ -41,7 +41,7 @@ public class ProgressionTests : GameTest
     {
         Boot();
         Assert.True(GameStart.bStartProgression("Ann"));
-        SaveLoadManager.Instance.SaveProgressionData("SaveFileVersion", _iSaveFileVersion);
+        SaveLoadManager.Instance.SaveProgressionData(PlayerProgressionKeys.c_strSaveFileVersion, _iSaveFileVersion);
         SaveLoadManager.Instance.SaveProgressionData(PlayerProgressionKeys.c_strPlayerCurrency, 40);
         RunFramesUntilDone(done => SaveLoadManager.Instance.SaveProgressionToStorage(done));
 
@@ -50,11 +50,11 @@ public class ProgressionTests : GameTest
 
         Assert.Equal(_bDataKept, SaveLoadManager.bProgressionKeyExists(PlayerProgressionKeys.c_strPlayerCurrency));
         Assert.True(SaveLoadManager.bAnyProgressionKeyExists());
-        Assert.Equal(3u, SaveLoadManager.Instance.LoadProgressionDataWithKey("SaveFileVersion", 0u));
+        Assert.Equal(3u, SaveLoadManager.Instance.LoadProgressionDataWithKey(PlayerProgressionKeys.c_strSaveFileVersion, 0u));
 
         // The upgraded version is on storage at once, so the next start does not wipe again.
         RunFramesUntilDone(done => SaveLoadManager.Instance.LoadProgressionSaveDataIntoCache("Ann", done));
-        Assert.Equal(3u, SaveLoadManager.Instance.LoadProgressionDataWithKey("SaveFileVersion", 0u));
+        Assert.Equal(3u, SaveLoadManager.Instance.LoadProgressionDataWithKey(PlayerProgressionKeys.c_strSaveFileVersion, 0u));
     }
 
     [Fact]

@@ -222,7 +222,7 @@ namespace ELLEDEX.SaveLoad
         {
 			LoadProgressionSaveDataIntoCache(_strCharacterName, () =>
 			{
-				SaveProgressionData("GameVersion", Application.version);
+				SaveProgressionData(PlayerProgressionKeys.c_strGameVersion, Application.version);
 
 				CheckSaveFileVersion();
 
@@ -272,7 +272,7 @@ namespace ELLEDEX.SaveLoad
 			ES3.DeleteFile(s_es3ProgressionSettings);
 		}
 
-		public static bool bAnyProgressionKeyExists() => bProgressionKeyExists("GameVersion");
+		public static bool bAnyProgressionKeyExists() => bProgressionKeyExists(PlayerProgressionKeys.c_strGameVersion);
 
 		public static bool bProgressionKeyExists(string _strKey)
 		{
@@ -317,7 +317,7 @@ namespace ELLEDEX.SaveLoad
 
 		private void CheckSaveFileVersion ()
         {
-			uint iCurrentSaveFileVersion = LoadProgressionDataWithKey("SaveFileVersion", (uint)0);
+			uint iCurrentSaveFileVersion = LoadProgressionDataWithKey(PlayerProgressionKeys.c_strSaveFileVersion, (uint)0);
 
             // Each upgrade step must raise the version, or this loop never ends. For example, a
             // file at 1 goes 1 to 2, then 2 to 3, then stops at 3. A version with no matching case
@@ -377,7 +377,7 @@ namespace ELLEDEX.SaveLoad
         {
 			DebugHelper.Log($"Upgraded Save File Version from {r_iOldVersion} to {_iNewVersion}.", LogPrefix.SaveLoadManager);
 
-			SaveProgressionData("SaveFileVersion", _iNewVersion);
+			SaveProgressionData(PlayerProgressionKeys.c_strSaveFileVersion, _iNewVersion);
 
 			r_iOldVersion = _iNewVersion;
         }
@@ -390,8 +390,8 @@ namespace ELLEDEX.SaveLoad
         {
 			bool bSkipKey(string _strKey)
             {
-				return _strKey == "SaveFileVersion"
-					|| _strKey == "GameVersion";
+				return _strKey == PlayerProgressionKeys.c_strSaveFileVersion
+					|| _strKey == PlayerProgressionKeys.c_strGameVersion;
             }
 
 			// The key list is read once before any key is deleted, so deleting keys inside the

@@ -178,12 +178,11 @@ public class PromotionItemUnlocker
     }
 
     /// <summary>
-    /// Despite the parameter name, this checks against stored container guids, which is what the
-    /// callers pass.
+    /// Checks the container guid against the stored guids of redeemed promotion containers.
     /// </summary>
-    public bool bIsPromotionCodeUnlocked(string _strCode)
+    public bool bIsPromotionCodeUnlocked(string _strContainerGuid)
     {
-        return m_liRedeemedPromotionContainerGUIDs.Contains(_strCode);
+        return m_liRedeemedPromotionContainerGUIDs.Contains(_strContainerGuid);
     }
 
     private void UnlockIPromotionItem(IPromotionItem _iPromotionItem)

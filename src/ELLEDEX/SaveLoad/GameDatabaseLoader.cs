@@ -31,7 +31,7 @@ namespace ELLEDEX.SaveLoad
         private RuntimeDatabaseData[] m_arDatabases = null;
 
         [SerializeField]
-        private static ScriptableObjectDatabaseType[] m_ePersistentDatabases = new ScriptableObjectDatabaseType[]
+        private static ScriptableObjectDatabaseType[] s_ePersistentDatabases = new ScriptableObjectDatabaseType[]
         {
             ScriptableObjectDatabaseType.AppSettings
         };
@@ -110,9 +110,9 @@ namespace ELLEDEX.SaveLoad
         {
             // The initializer is matched by the database type its ScriptableObject reports, so
             // that type must agree with the type configured for its scene.
-            if (s_dictDatabaseMap.TryGetValue(_databaseInitializer.DatabaseSO.eDatabaseType, out RuntimeDatabaseData databaseMap))
+            if (s_dictDatabaseMap.TryGetValue(_databaseInitializer.DatabaseSO.eDatabaseType, out RuntimeDatabaseData databaseData))
             {
-                databaseMap.m_databaseInitializer = _databaseInitializer;
+                databaseData.m_databaseInitializer = _databaseInitializer;
             }
 
             if (s_dictPendingLoadingOperationCallbacks.TryGetValue(_databaseInitializer.DatabaseSO.eDatabaseType, out DatabaseLoadedEvent callback))
@@ -140,7 +140,7 @@ namespace ELLEDEX.SaveLoad
             foreach (KeyValuePair<ScriptableObjectDatabaseType, RuntimeDatabaseData> databaseMap in s_dictDatabaseMap)
             {
                 if (Array.Exists(_arExcludedDatabases, delegate (ScriptableObjectDatabaseType element) { return element == databaseMap.Key; }) 
-                    || m_ePersistentDatabases.Contains(databaseMap.Key))
+                    || s_ePersistentDatabases.Contains(databaseMap.Key))
                 {
                     continue;
                 }
@@ -161,7 +161,7 @@ namespace ELLEDEX.SaveLoad
 
             foreach (KeyValuePair<ScriptableObjectDatabaseType, RuntimeDatabaseData> databaseMap in s_dictDatabaseMap)
             {
-                if (m_ePersistentDatabases.Contains(databaseMap.Key))
+                if (s_ePersistentDatabases.Contains(databaseMap.Key))
                 {
                     continue;
                 }

@@ -396,12 +396,12 @@ namespace ELLEDEX.SaveLoad
 
 			// The key list is read once before any key is deleted, so deleting keys inside the
 			// loop does not change the list being walked.
-			foreach (string s_strKey in ES3.GetKeys(s_es3ProgressionSettings))
+			foreach (string strKey in ES3.GetKeys(s_es3ProgressionSettings))
             {
-				if (bSkipKey(s_strKey))
+				if (bSkipKey(strKey))
 					continue;
 
-				DeleteProgressionKey(s_strKey);
+				DeleteProgressionKey(strKey);
             }
         }
 
@@ -790,7 +790,7 @@ namespace ELLEDEX.SaveLoad
 
 		public void SaveCharacterCustomizationDataToDisc<T>(T _value, string _strCharacterName, Action _finishedCallback)
 		{
-			void OnCompleted(SaveLoadOperationBase<byte[]> _operation, byte[] obj)
+			void OnCompleted(SaveLoadOperationBase<byte[]> _operation, byte[] _arResult)
 			{
 				if (_operation.eStatus != LoadingOperationStatus.Succeeded)
 				{
